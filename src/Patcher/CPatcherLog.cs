@@ -1,0 +1,31 @@
+using System;
+using System.Net;
+using System.Data.SqlClient;
+
+namespace Patcher
+{
+    class CPatcherLog
+    {
+        public void PatcherLog(string sP_Version, string sP_Filename, string sP_Lizenz, string sP_Art)
+        {
+            //LOG des Besuchers
+            try
+            {
+                string sL_Url = @"http://logservice.example/Service.asmx/LogPatcherEntry";
+                string sL_Parameters;
+                sL_Parameters = String.Format("sP_Version={0}&sP_Filename={1}&sP_Zeitstempel={2:G}&sP_Lizenz={3}&sP_Art={4}",
+                  sP_Version, sP_Filename, DateTime.Now, sP_Lizenz, sP_Art);
+                using (WebClient sL_get = new WebClient())
+                {
+                    sL_get.Headers[HttpRequestHeader.ContentType] = "application/x-www-form-urlencoded";
+                    sL_get.UploadString(sL_Url, sL_Parameters);
+                }
+            }
+            catch (Exception ex)
+            {
+                CLog clLog = new CLog();
+                clLog.Write("_DownloadFile", ex.Message);
+            }
+        }      
+    }
+}
