@@ -19,8 +19,14 @@ namespace Patcher
 
       clLog.Write("LogPermissions", string.Format(
         "Berechtigungen für : {0}", sP_Dir));
+      DirectorySecurity ds = GetAccessControl(sP_Dir);
+      if (ds == null)
+      {
+        clLog.Write("LogPermissions", "Berechtigungen werden auf diesem Betriebssystem nicht unterstützt");
+        return blRc;
+      }
       foreach (FileSystemAccessRule ar in
-      Directory.GetAccessControl(sP_Dir).GetAccessRules(
+      ds.GetAccessRules(
       true,
       true,
       typeof(System.Security.Principal.NTAccount)))
@@ -53,6 +59,20 @@ namespace Patcher
       return blRc;
     }
 
+    /// <summary>
+    /// Berechtigungen des Verzeichnisses, null wenn das Betriebssystem sie nicht kennt (Mono)
+    /// </summary>
+    public static DirectorySecurity GetAccessControl(string sP_Dir)
+    {
+      try
+      {
+        return Directory.GetAccessControl(sP_Dir);
+      }
+      catch (PlatformNotSupportedException)
+      {
+        return null;
+      }
+    }
 
   }
 }

@@ -269,7 +269,7 @@ namespace Patcher
                     }
                     else
                     {
-                        if (Path.GetDirectoryName(fi.FullName) != this.PatchDir)
+                        if (Path.GetDirectoryName(fi.FullName) != dirInfo.FullName)
                         {
                             AddFile(fi.Name);
                         }

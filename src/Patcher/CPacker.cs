@@ -7,6 +7,7 @@ namespace Patcher
     {
         CLog clLog;
         bool bG_Crusher;
+        CCrusher clCrusher;
         string sG_Error = "";     
 
         public CPacker(CLog clP_Log)
@@ -20,8 +21,7 @@ namespace Patcher
             {
                 if (bG_Crusher)
                 {
-                    CCrusher cc = new CCrusher(clLog);
-                    return cc.GetError;
+                    return clCrusher.GetError;
                 }
                 else
                 {
@@ -38,8 +38,8 @@ namespace Patcher
             if (Path.GetExtension(sP_Filename).Equals(".ARQ", StringComparison.OrdinalIgnoreCase))
             {
                 bG_Crusher = true;
-                CCrusher cc = new CCrusher(clLog);
-                return cc.Entpacken(sP_Filename, sP_Destination);
+                clCrusher = new CCrusher(clLog);
+                return clCrusher.Entpacken(sP_Filename, sP_Destination);
             }
             else
             {

@@ -718,7 +718,7 @@ namespace Patcher
                         clLog.Write("Fkt_PatcherAktiv", sP_Datei + " existiert noch nicht");
                         try
                         {
-                            System.Security.AccessControl.DirectorySecurity ds = Directory.GetAccessControl(sG_TBDir + @"\bin");
+                            System.Security.AccessControl.DirectorySecurity ds = CAccess.GetAccessControl(sG_TBDir + @"\bin");
                             try
                             {
                                 clLog.Write("Fkt_PatcherAktiv", string.Format("renmenix wird in {0} umbenannt", sG_TBDir + @"\bin\" + sG_LockRenmenixFile));

@@ -1,0 +1,153 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Patcher;
+using Xunit;
+
+namespace Patcher.Tests
+{
+    /// <summary>Zugriff auf private Felder und Methoden des echten Codes</summary>
+    static class Priv
+    {
+        const BindingFlags ALL = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
+
+        public static T Get<T>(object o, string name)
+        {
+            Type t = o.GetType();
+            FieldInfo f = t.GetField(name, ALL);
+            return (T)(f != null ? f.GetValue(o) : t.GetProperty(name, ALL).GetValue(o));
+        }
+
+        public static void Set(object o, string name, object value)
+        {
+            o.GetType().GetField(name, ALL).SetValue(o, value);
+        }
+
+        public static T Call<T>(object o, string name, params object[] args)
+        {
+            return (T)o.GetType().GetMethods(ALL).First(m => m.Name == name && m.GetParameters().Length == args.Length).Invoke(o, args);
+        }
+    }
+
+    /// <summary>Eine renmeNix-Installation in einem Ordner in Kleinschreibung, ohne Lizenzdatei</summary>
+    class Installation : IDisposable
+    {
+        public readonly string Dir = Path.Combine(Path.GetTempPath(), "renmenix-" + Guid.NewGuid().ToString("N").Substring(0, 8));
+
+        public Installation()
+        {
+            Directory.CreateDirectory(Path.Combine(Dir, "bin"));
+            Directory.CreateDirectory(Path.Combine(Dir, "zusatz", "patcher"));
+            File.WriteAllText(Path.Combine(Dir, "bin", "renmenix.exe"), "renmenix");
+            // Dateiversion 12.3.4 wie der Stand-in stubs/installation/tp20glof.cs
+            File.Copy(Path.Combine(Ui.ProgramDir, "Patcher.Tests.dll"), Path.Combine(Dir, "bin", "tp20glof.dll"));
+        }
+
+        public string this[string relative] { get { return Path.Combine(Dir, relative.Replace('\\', '/')); } }
+
+        public string Write(string relative, string text, DateTime time)
+        {
+            string file = this[relative];
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            File.WriteAllText(file, text);
+            File.SetLastWriteTime(file, time);
+            return file;
+        }
+
+        public void Dispose()
+        {
+            try { Directory.Delete(Dir, true); } catch (IOException) { }
+        }
+    }
+
+    /// <summary>Der echte Form1 mit dem Zustand, den GetTbauVerzeichnis ohne Lizenz hinterlässt</summary>
+    static class Ui
+    {
+        public static readonly string ProgramDir = Path.GetDirectoryName(typeof(Form1).Assembly.Location);
+        public static readonly List<string> Messages = new List<string>();
+        static Timer clBoxTimer;
+
+        /// <summary>Form1 wie vom Programm erzeugt, ohne dass sein Start-Timer Start() aufruft</summary>
+        public static Form1 NewForm(params string[] args)
+        {
+            Form1 form = new Form1(args);
+            StopStartTimer(form);
+            AnswerMessageBoxes();
+            return form;
+        }
+
+        /// <summary>GetTbauVerzeichnis aus inst\zusatz\patcher (ohne Lizenz false), dann Version und Rechte</summary>
+        public static Form1 Behind(Installation inst, string rechte = "0", params string[] args)
+        {
+            Form1 form = NewForm(args);
+            Priv.Set(form, "sG_AktDir", inst.Dir + @"\zusatz\patcher");
+            Assert.False(Priv.Call<bool>(form, "GetTbauVerzeichnis"));
+            Assert.True(Priv.Call<bool>(form, "GetTbauVersion"));
+            Priv.Get<CTbCrypt>(form, "clTbCrypt").Rechte = rechte;
+            return form;
+        }
+
+        static void StopStartTimer(Form1 form)
+        {
+            Type x11 = typeof(Form).Assembly.GetType("System.Windows.Forms.XplatUIX11");
+            var lists = new List<IList> { (IList)x11.GetField("unattached_timer_list", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null) };
+            foreach (object queue in ((Hashtable)x11.GetField("MessageQueues", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Values)
+                lists.Add((IList)queue.GetType().GetField("timer_list", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(queue));
+            foreach (Timer t in lists.SelectMany(l => l.Cast<object>()).OfType<Timer>().ToList())
+            {
+                Delegate tick = Priv.Get<Delegate>(t, "Tick");
+                if (tick != null && tick.GetInvocationList().Any(d => d.Target == form && d.Method.Name == "OnTimerStart"))
+                    t.Stop();
+            }
+        }
+
+        /// <summary>Schließt jede MessageBox (OK / Ja) und merkt sich ihren Text</summary>
+        static void AnswerMessageBoxes()
+        {
+            if (clBoxTimer != null) return;
+            clBoxTimer = new Timer { Interval = 100 };
+            clBoxTimer.Tick += (s, e) =>
+            {
+                foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
+                {
+                    if (f.GetType().FullName == "System.Windows.Forms.MessageBox+MessageBoxForm")
+                    {
+                        Messages.Add(Priv.Get<string>(f, "msgbox_text"));
+                        f.DialogResult = Priv.Get<MessageBoxButtons>(f, "msgbox_buttons") == MessageBoxButtons.YesNo ? DialogResult.Yes : DialogResult.OK;
+                    }
+                }
+            };
+            clBoxTimer.Start();
+        }
+
+        /// <summary>Verarbeitet Nachrichten, bis die Bedingung gilt</summary>
+        public static void PumpUntil(Func<bool> done, int seconds = 30)
+        {
+            Stopwatch sw = Stopwatch.StartNew();
+            while (!done())
+            {
+                Assert.True(sw.Elapsed.TotalSeconds < seconds, "Zeitüberschreitung");
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(20);
+            }
+        }
+
+        /// <summary>Startet Patcher.exe als eigenen Prozess; gibt den Exitcode zurück</summary>
+        public static int RunPatcher(string args, int seconds = 60)
+        {
+            var psi = new ProcessStartInfo("mono", "Patcher.exe " + args) { WorkingDirectory = ProgramDir, UseShellExecute = false };
+            using (Process p = Process.Start(psi))
+            {
+                if (!p.WaitForExit(seconds * 1000)) { p.Kill(); throw new TimeoutException("Patcher.exe " + args); }
+                return p.ExitCode;
+            }
+        }
+
+        public static string Log { get { return File.ReadAllText(Path.Combine(ProgramDir, "Patcher.log"), System.Text.Encoding.UTF8); } }
+    }
+}
