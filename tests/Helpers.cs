@@ -71,6 +71,8 @@ namespace Patcher.Tests
         public static readonly string ProgramDir = Path.GetDirectoryName(typeof(Form1).Assembly.Location);
         public static readonly List<string> Messages = new List<string>();
         static Timer clBoxTimer;
+        /// <summary>Antwort auf einen eigenen Dialog des Patchers (Dlg_NoPatchAvailable, FrmEntwicklung)</summary>
+        public static Action<Form> OnDialog = f => f.DialogResult = DialogResult.No;
 
         /// <summary>Form1 wie vom Programm erzeugt, ohne dass sein Start-Timer Start() aufruft</summary>
         public static Form1 NewForm(params string[] args)
@@ -120,6 +122,10 @@ namespace Patcher.Tests
                         Messages.Add(Priv.Get<string>(f, "msgbox_text"));
                         f.DialogResult = Priv.Get<MessageBoxButtons>(f, "msgbox_buttons") == MessageBoxButtons.YesNo ? DialogResult.Yes : DialogResult.OK;
                     }
+                    else if (f.Modal && OnDialog != null)
+                    {
+                        OnDialog(f);
+                    }
                 }
             };
             clBoxTimer.Start();
@@ -148,6 +154,37 @@ namespace Patcher.Tests
             }
         }
 
+        /// <summary>Klickt im Dialog die Schaltfläche mit dem Text</summary>
+        public static void Click(Form f, string text)
+        {
+            f.Controls.OfType<Button>().First(b => b.Text == text).PerformClick();
+        }
+
         public static string Log { get { return File.ReadAllText(Path.Combine(ProgramDir, "Patcher.log"), System.Text.Encoding.UTF8); } }
+    }
+}
+
+namespace Patcher.Tests
+{
+    /// <summary>Baut Testarchive: .7z mit dem 7z-Programm, .arq als Zip (der crush32-Stand-in liest, was libarchive liest)</summary>
+    static class Archive
+    {
+        public static string SevenZip(string archive, string sourceDir)
+        {
+            var psi = new ProcessStartInfo("7z", "a -bd -y \"" + archive + "\" .") { WorkingDirectory = sourceDir, UseShellExecute = false, RedirectStandardOutput = true };
+            using (Process p = Process.Start(psi))
+            {
+                p.StandardOutput.ReadToEnd();
+                p.WaitForExit();
+                Assert.Equal(0, p.ExitCode);
+            }
+            return archive;
+        }
+
+        public static string Arq(string archive, string sourceDir)
+        {
+            System.IO.Compression.ZipFile.CreateFromDirectory(sourceDir, archive);
+            return archive;
+        }
     }
 }
