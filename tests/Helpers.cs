@@ -74,11 +74,12 @@ namespace Patcher.Tests
         /// <summary>Antwort auf einen eigenen Dialog des Patchers (Dlg_NoPatchAvailable, FrmEntwicklung)</summary>
         public static Action<Form> OnDialog = f => f.DialogResult = DialogResult.No;
 
-        /// <summary>Form1 wie vom Programm erzeugt, ohne dass sein Start-Timer Start() aufruft</summary>
+        /// <summary>Form1 wie vom Programm erzeugt und angezeigt, ohne dass sein Start-Timer Start() aufruft</summary>
         public static Form1 NewForm(params string[] args)
         {
             Form1 form = new Form1(args);
             StopStartTimer(form);
+            form.Show();
             AnswerMessageBoxes();
             return form;
         }
@@ -185,6 +186,30 @@ namespace Patcher.Tests
         {
             System.IO.Compression.ZipFile.CreateFromDirectory(sourceDir, archive);
             return archive;
+        }
+    }
+}
+
+namespace Patcher.Tests
+{
+    /// <summary>Schreibt einen Patchkatalog hot_patches.xml</summary>
+    static class Katalog
+    {
+        public static string Patch(string anwendung, string archiv, string datei, DateTime aenddat, string abschnitt = "Abschnitt")
+        {
+            return "<Patch><Anwendung>" + anwendung + "</Anwendung><ProgrammAbschnitt>" + abschnitt + "</ProgrammAbschnitt><DateiBezeichnung>"
+                + archiv + " Text</DateiBezeichnung><Stand>01.12.2026</Stand><Patchfile><patchfile>" + Path.GetFileName(datei)
+                + "</patchfile><zielpfad>" + Path.GetDirectoryName(datei) + "</zielpfad><aenddat>" + aenddat.ToString("s") + "</aenddat></Patchfile></Patch>";
+        }
+
+        public static string Xml(params string[] patches)
+        {
+            return "<?xml version=\"1.0\" encoding=\"utf-8\"?><hot_patch>" + string.Concat(patches) + "</hot_patch>";
+        }
+
+        public static void Write(Installation inst, params string[] patches)
+        {
+            File.WriteAllText(inst["zusatz/patcher/hot_patches.xml"], Xml(patches));
         }
     }
 }

@@ -52,7 +52,6 @@ namespace Patcher.Tests
                 Assert.Equal(SystemInformation.ComputerName, File.ReadAllText(inst["bin/patcheraktiv.txt"]).Trim());
                 Assert.True(File.Exists(inst["bin/renmenix.exe"]));
 
-                form.Show();
                 form.Close();
                 Assert.False(File.Exists(inst["bin/patcheraktiv.txt"]));
                 Assert.False(Directory.Exists(inst["temp/patch/bin"]));
