@@ -170,6 +170,23 @@ namespace Patcher.Tests
     /// <summary>Baut Testarchive: .7z mit dem 7z-Programm, .arq als Zip (der crush32-Stand-in liest, was libarchive liest)</summary>
     static class Archive
     {
+        /// <summary>Archiv (.7z oder .arq) aus Dateien "pfad=inhalt", alle mit der Änderungszeit time</summary>
+        public static string Build(string archive, DateTime time, params string[] files)
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "patcher-quelle-" + Guid.NewGuid().ToString("N").Substring(0, 8));
+            foreach (string f in files)
+            {
+                string file = Path.Combine(dir, f.Split('=')[0]);
+                Directory.CreateDirectory(Path.GetDirectoryName(file));
+                File.WriteAllText(file, f.Split('=')[1]);
+                File.SetLastWriteTime(file, time);
+            }
+            Directory.CreateDirectory(Path.GetDirectoryName(archive));
+            if (archive.EndsWith(".7z")) SevenZip(archive, dir); else Arq(archive, dir);
+            Directory.Delete(dir, true);
+            return archive;
+        }
+
         public static string SevenZip(string archive, string sourceDir)
         {
             var psi = new ProcessStartInfo("7z", "a -bd -y \"" + archive + "\" .") { WorkingDirectory = sourceDir, UseShellExecute = false, RedirectStandardOutput = true };
