@@ -72,6 +72,7 @@ namespace Patcher
         private string[] sG_ERROR = new string[]  {
             "no errors - successful operation" ,
             "general-purpose error return code" ,
+            "unknown error" , // -2 ist kein CX_ Code: Index = Betrag des Rückgabewerts
             "memory allocation error" ,
             "file does not exist" ,
             "file is not an archive or is corrupt" ,

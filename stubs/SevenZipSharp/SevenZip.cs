@@ -3,6 +3,7 @@
 using System;
 using SharpCompress.Archives;
 using SharpCompress.Common;
+using SharpCompress.Crypto;
 
 namespace SevenZip
 {
@@ -26,7 +27,7 @@ namespace SevenZip
             archive = ArchiveFactory.Open(archiveFullName);
         }
 
-        /// <summary>Liest jeden Eintrag ganz (mit CRC-Prüfung); false, wenn das Archiv beschädigt ist.</summary>
+        /// <summary>Liest jeden Eintrag ganz und prüft seine CRC-32; false, wenn das Archiv beschädigt ist.</summary>
         public bool Check()
         {
             try
@@ -36,8 +37,13 @@ namespace SevenZip
                     if (!entry.IsDirectory)
                     {
                         using (var stream = entry.OpenEntryStream())
+                        using (var crc = new Crc32Stream(System.IO.Stream.Null))
                         {
-                            stream.CopyTo(System.IO.Stream.Null);
+                            stream.CopyTo(crc);
+                            if (entry.Crc != 0 && crc.Crc != (uint)entry.Crc)
+                            {
+                                return false;
+                            }
                         }
                     }
                 }
@@ -53,6 +59,7 @@ namespace SevenZip
         public void ExtractArchive(string directory)
         {
             var options = new ExtractionOptions { ExtractFullPath = true, Overwrite = true, PreserveFileTime = true };
+            System.IO.Directory.CreateDirectory(directory);
             foreach (IArchiveEntry entry in archive.Entries)
             {
                 if (!entry.IsDirectory)

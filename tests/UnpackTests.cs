@@ -1,0 +1,67 @@
+using System;
+using System.IO;
+using Xunit;
+
+namespace Patcher.Tests
+{
+    /// <summary>Entpacken von .7z (C7z, SevenZipSharp) und .arq (CCrusher, crush32) (NOTES Job 9)</summary>
+    public class UnpackTests
+    {
+        static readonly DateTime ZEIT = new DateTime(2025, 5, 6, 7, 8, 10);
+
+        [Theory]
+        [InlineData("patch.7z")]
+        [InlineData("patch.arq")]
+        public void ArchiveIsUnpackedWithFoldersAndFileTimes(string name)
+        {
+            using (var inst = new Installation())
+            {
+                Directory.SetCurrentDirectory(Ui.ProgramDir);
+                string archive = Archive.Build(inst["temp/" + name], ZEIT, "bin/hilfe/text.txt=inhalt");
+                var packer = new CPacker(new CLog());
+                Assert.Equal(0, packer.Entpacken(archive, inst.Dir + @"\temp\patch"));
+                Assert.Equal("inhalt", File.ReadAllText(inst["temp/patch/bin/hilfe/text.txt"]));
+                Assert.Equal(ZEIT, File.GetLastWriteTime(inst["temp/patch/bin/hilfe/text.txt"]));
+            }
+        }
+
+        [Fact]
+        public void DamagedSevenZipAndMissingArqReportTheirErrors()
+        {
+            using (var inst = new Installation())
+            {
+                Directory.SetCurrentDirectory(Ui.ProgramDir);
+                string archive = inst["temp/kaputt.7z"];
+                var psi = new System.Diagnostics.ProcessStartInfo("7z", "a -bd -mx=0 \"" + archive + "\" \"" + inst["bin/renmenix.exe"] + "\"") { UseShellExecute = false, RedirectStandardOutput = true };
+                using (var p = System.Diagnostics.Process.Start(psi)) { p.StandardOutput.ReadToEnd(); p.WaitForExit(); }
+                byte[] bytes = File.ReadAllBytes(archive);
+                bytes[33] ^= 0xFF; // gepackte Daten beginnen nach dem 32 Byte langen Kopf
+                File.WriteAllBytes(archive, bytes);
+                var packer = new CPacker(new CLog());
+                Assert.Equal(2, packer.Entpacken(archive, inst["temp/patch"]));
+                Assert.Equal("Das Archiv " + archive + " ist korrupt", packer.GetError);
+
+                Assert.NotEqual(0, packer.Entpacken(inst.Dir + @"\temp\fehlt.arq", inst.Dir + @"\temp\patch"));
+                Assert.Equal("file does not exist", packer.GetError);
+            }
+        }
+
+        [Fact]
+        public void Form1UnpacksNestedArchivesIntoTheirFolderAndDeletesThem()
+        {
+            using (var inst = new Installation())
+            using (Form1 form = Ui.Behind(inst))
+            {
+                string inner = Archive.Build(inst["quelle/bin/innen.arq"], ZEIT, "daten/tief.txt=tief");
+                string outer = Archive.Build(inst["temp/patch/aussen.7z"], ZEIT, "bin/oben.txt=oben");
+                var psi = new System.Diagnostics.ProcessStartInfo("7z", "a -bd \"" + outer + "\" bin") { WorkingDirectory = inst["quelle"], UseShellExecute = false, RedirectStandardOutput = true };
+                using (var p = System.Diagnostics.Process.Start(psi)) { p.StandardOutput.ReadToEnd(); p.WaitForExit(); }
+
+                Assert.True(Priv.Call<bool>(form, "Entpacken", inst.Dir + @"\temp\patch\aussen.7z"));
+                Assert.Equal("oben", File.ReadAllText(inst["temp/patch/bin/oben.txt"]));
+                Assert.Equal("tief", File.ReadAllText(inst["temp/patch/bin/daten/tief.txt"]));
+                Assert.False(File.Exists(inst["temp/patch/bin/innen.arq"]));
+            }
+        }
+    }
+}
