@@ -38,9 +38,10 @@ namespace Patcher.Tests
         public void PatchIsListedOnlyIfNewerThanInstalledFileUnlessPatchAll()
         {
             using (var inst = new Installation())
+            {
+            DateTime dt = DateTime.Now.AddDays(-10);
             using (Form1 form = Ui.Behind(inst))
             {
-                DateTime dt = DateTime.Now.AddDays(-10);
                 inst.Write("bin/neu.dll", "x", dt);
                 inst.Write("bin/alt.dll", "x", dt);
                 Katalog.Write(inst,
@@ -51,9 +52,12 @@ namespace Patcher.Tests
                 Assert.Equal(1, Priv.Call<int>(form, "FillGridView", 0));
                 Assert.Equal(new[] { "neu:0" }, Listed(form));
 
-                Priv.Set(form, "bG_PatchAll", true);
+            }
+            using (Form1 form = Ui.Behind(inst, "0", "/PATCHALL"))
+            {
                 Assert.Equal(2, Priv.Call<int>(form, "FillGridView", 0));
                 Assert.Equal(new[] { "neu:0", "alt:0" }, Listed(form));
+            }
             }
         }
 
