@@ -81,9 +81,7 @@ namespace Patcher.Tests
                 Priv.Set(form, "bG_Entwicklung", true);
                 Assert.True(Priv.Call<bool>(form, "DownloadPatchXml"));
                 Assert.Equal(1, Priv.Call<int>(form, "FillGridView", 0));
-                Button pb = Priv.Get<Button>(form, "Pb_Download");
-                pb.Tag = "";
-                Priv.Set(form, "bG_DownloadComplete", true);
+                Button pb = Ui.DownloadButton(form);
                 pb.PerformClick();
                 Assert.Equal("aus der Bindeumgebung", File.ReadAllText(inst["bin/hilfe.txt"]));
                 Assert.False(File.Exists(inst["temp/patch/basis01.7z"]));

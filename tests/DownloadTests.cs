@@ -85,9 +85,7 @@ namespace Patcher.Tests
                 Archive.Build(Path.Combine(server.Data, "daten/renmeNix/12.3.4/basis01.7z"), ZEIT, "bin/hilfe.txt=neu");
                 Katalog.Write(inst, Katalog.Patch("renmenix", "basis01.7z", "bin/hilfe.txt", ZEIT));
                 Assert.Equal(1, Priv.Call<int>(form, "FillGridView", 0));
-                Button pb = Priv.Get<Button>(form, "Pb_Download");
-                pb.Tag = "";
-                Priv.Set(form, "bG_DownloadComplete", true);
+                Button pb = Ui.DownloadButton(form);
 
                 pb.PerformClick();
                 Ui.PumpUntil(() => !form.Visible);
@@ -109,9 +107,7 @@ namespace Patcher.Tests
                 server.Put("daten/renmeNix/12.3.4/gross.7z", new byte[2000000]);
                 Katalog.Write(inst, Katalog.Patch("renmenix", "gross.7z", "bin/fehlt.dll", ZEIT));
                 Assert.Equal(1, Priv.Call<int>(form, "FillGridView", 0));
-                Button pb = Priv.Get<Button>(form, "Pb_Download");
-                pb.Tag = "";
-                Priv.Set(form, "bG_DownloadComplete", true);
+                Button pb = Ui.DownloadButton(form);
 
                 pb.PerformClick();
                 Assert.Equal("Installation abbrechen", pb.Text);

@@ -132,6 +132,15 @@ namespace Patcher.Tests
             clBoxTimer.Start();
         }
 
+        /// <summary>Die Schaltfläche, wie Start sie bei gefüllter Liste hinterlässt (keine vorhandenen Archive, kein Download aktiv)</summary>
+        public static Button DownloadButton(Form1 form)
+        {
+            Button pb = Priv.Get<Button>(form, "Pb_Download");
+            pb.Tag = "";
+            Priv.Set(form, "bG_DownloadComplete", true);
+            return pb;
+        }
+
         /// <summary>Verarbeitet Nachrichten, bis die Bedingung gilt</summary>
         public static void PumpUntil(Func<bool> done, int seconds = 30)
         {
@@ -187,9 +196,9 @@ namespace Patcher.Tests
             return archive;
         }
 
-        public static string SevenZip(string archive, string sourceDir)
+        public static string SevenZip(string archive, string sourceDir, string options = "")
         {
-            var psi = new ProcessStartInfo("7z", "a -bd -y \"" + archive + "\" .") { WorkingDirectory = sourceDir, UseShellExecute = false, RedirectStandardOutput = true };
+            var psi = new ProcessStartInfo("7z", "a -bd -y " + options + " \"" + archive + "\" .") { WorkingDirectory = sourceDir, UseShellExecute = false, RedirectStandardOutput = true };
             using (Process p = Process.Start(psi))
             {
                 p.StandardOutput.ReadToEnd();

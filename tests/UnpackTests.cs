@@ -31,9 +31,7 @@ namespace Patcher.Tests
             using (var inst = new Installation())
             {
                 Directory.SetCurrentDirectory(Ui.ProgramDir);
-                string archive = inst["temp/kaputt.7z"];
-                var psi = new System.Diagnostics.ProcessStartInfo("7z", "a -bd -mx=0 \"" + archive + "\" \"" + inst["bin/renmenix.exe"] + "\"") { UseShellExecute = false, RedirectStandardOutput = true };
-                using (var p = System.Diagnostics.Process.Start(psi)) { p.StandardOutput.ReadToEnd(); p.WaitForExit(); }
+                string archive = Archive.SevenZip(inst["temp/kaputt.7z"], inst["bin"], "-mx=0");
                 byte[] bytes = File.ReadAllBytes(archive);
                 bytes[33] ^= 0xFF; // gepackte Daten beginnen nach dem 32 Byte langen Kopf
                 File.WriteAllBytes(archive, bytes);
@@ -54,8 +52,7 @@ namespace Patcher.Tests
             {
                 string inner = Archive.Build(inst["quelle/bin/innen.arq"], ZEIT, "daten/tief.txt=tief");
                 string outer = Archive.Build(inst["temp/patch/aussen.7z"], ZEIT, "bin/oben.txt=oben");
-                var psi = new System.Diagnostics.ProcessStartInfo("7z", "a -bd \"" + outer + "\" bin") { WorkingDirectory = inst["quelle"], UseShellExecute = false, RedirectStandardOutput = true };
-                using (var p = System.Diagnostics.Process.Start(psi)) { p.StandardOutput.ReadToEnd(); p.WaitForExit(); }
+                Archive.SevenZip(outer, inst["quelle"]);
 
                 Assert.True(Priv.Call<bool>(form, "Entpacken", inst.Dir + @"\temp\patch\aussen.7z"));
                 Assert.Equal("oben", File.ReadAllText(inst["temp/patch/bin/oben.txt"]));
