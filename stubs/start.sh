@@ -9,7 +9,7 @@ mkdir -p "$INST/bin" "$INST/zusatz/patcher"
 dotnet build src/Patcher.csproj -nologo -v q -o "$INST/zusatz/patcher"
 [ -e "$INST/bin/renmenix.exe" ] || [ -e "$INST/bin/renmenixlock.exe" ] || cp stubs/installation/renmenix.exe "$INST/bin/"
 mcs -nologo -target:library -out:"$INST/bin/tp20glof.dll" stubs/installation/tp20glof.cs
-python3 -u stubs/server/server.py --data stubs/server/daten --log "$INST/logservice.txt" > "$INST/server.out" &
+python3 -u stubs/server/server.py --data stubs/server --log "$INST/logservice.txt" > "$INST/server.out" &
 SERVER=$!
 trap 'kill $SERVER' EXIT
 while ! grep -q PORT "$INST/server.out"; do sleep 0.2; done
