@@ -29,7 +29,9 @@ namespace Patcher.Tests
         {
             using (var inst = new Installation())
             {
-                Assert.Equal(2, RunCountChild(inst, false));
+                // durch Program.Main; Monos Absturz in Finalizern beim Beenden (Exitcode 255) kommt nicht in jedem Lauf
+                for (int i = 0; i < 5; i++)
+                    Assert.Equal(2, RunCountChild(inst, false));
                 Assert.Contains("Errorlevel Fehler beim Aufruf", Ui.Log);
                 Katalog.Write(inst, Katalog.Patch("renmenix", "basis01.7z", "bin/fehlt.dll", DateTime.Now));
                 Assert.Equal(1, RunCountChild(inst, true));

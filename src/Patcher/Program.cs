@@ -8,7 +8,10 @@ namespace Patcher
         [STAThread]
         static void Main(string[] args)
         {
-            Application.Run(new Form1(args));
+            Form1 form = new Form1(args);
+            // Monos WinForms stürzt sonst beim Beenden gelegentlich in Finalizern ab (Exitcode 255)
+            AppDomain.CurrentDomain.ProcessExit += (s, e) => form.Dispose();
+            Application.Run(form);
         }
     }
 }
