@@ -52,7 +52,12 @@ namespace Patcher.Tests
 
         public string Write(string relative, string text, DateTime time)
         {
-            string file = this[relative];
+            return WriteFile(this[relative], text, time);
+        }
+
+        /// <summary>Schreibt die Datei samt Ordnern mit der Änderungszeit time</summary>
+        public static string WriteFile(string file, string text, DateTime time)
+        {
             Directory.CreateDirectory(Path.GetDirectoryName(file));
             File.WriteAllText(file, text);
             File.SetLastWriteTime(file, time);
@@ -184,12 +189,7 @@ namespace Patcher.Tests
         {
             string dir = Path.Combine(Path.GetTempPath(), "patcher-quelle-" + Guid.NewGuid().ToString("N").Substring(0, 8));
             foreach (string f in files)
-            {
-                string file = Path.Combine(dir, f.Split('=')[0]);
-                Directory.CreateDirectory(Path.GetDirectoryName(file));
-                File.WriteAllText(file, f.Split('=')[1]);
-                File.SetLastWriteTime(file, time);
-            }
+                Installation.WriteFile(Path.Combine(dir, f.Split('=')[0]), f.Split('=')[1], time);
             Directory.CreateDirectory(Path.GetDirectoryName(archive));
             if (archive.EndsWith(".7z")) SevenZip(archive, dir); else Arq(archive, dir);
             Directory.Delete(dir, true);

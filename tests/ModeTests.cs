@@ -9,7 +9,8 @@ namespace Patcher.Tests
     /// <summary>/COUNT, Patcher.log, CCrypt und CTbCrypt (NOTES Jobs 12, 15, 16, 17)</summary>
     public class ModeTests
     {
-        static int RunCountChild(Installation inst, bool behind)
+        /// <summary>Baut den Kindprozess tests/child/CountChild.cs mit der Konfiguration für inst</summary>
+        static void BuildCountChild(Installation inst)
         {
             string dir = Ui.ProgramDir;
             var mcs = Process.Start(new ProcessStartInfo("mcs", "-nologo -r:Patcher.exe -r:System.Windows.Forms.dll -out:countchild.exe CountChild.cs") { WorkingDirectory = dir, UseShellExecute = false });
@@ -17,7 +18,11 @@ namespace Patcher.Tests
             Assert.Equal(0, mcs.ExitCode);
             File.WriteAllText(Path.Combine(dir, "countchild.exe.config"),
                 File.ReadAllText(Path.Combine(dir, "Patcher.exe.config")).Replace("/tmp/renmenix", inst.Dir));
-            using (Process p = Process.Start(new ProcessStartInfo("mono", "countchild.exe" + (behind ? " " + inst.Dir : "")) { WorkingDirectory = dir, UseShellExecute = false }))
+        }
+
+        static int RunCountChild(Installation inst, bool behind)
+        {
+            using (Process p = Process.Start(new ProcessStartInfo("mono", "countchild.exe" + (behind ? " " + inst.Dir : "")) { WorkingDirectory = Ui.ProgramDir, UseShellExecute = false }))
             {
                 Assert.True(p.WaitForExit(60000));
                 return p.ExitCode;
@@ -29,6 +34,7 @@ namespace Patcher.Tests
         {
             using (var inst = new Installation())
             {
+                BuildCountChild(inst);
                 // durch Program.Main; Monos Absturz in Finalizern beim Beenden (Exitcode 255) kommt nicht in jedem Lauf
                 for (int i = 0; i < 5; i++)
                     Assert.Equal(2, RunCountChild(inst, false));
