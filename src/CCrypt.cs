@@ -161,9 +161,10 @@ public class CCrypt
 
         try
         {
-            StreamWriter  clLoc_SW = new StreamWriter (sP_FileName);
-            clLoc_SW.Write(sP_KeyString);
-            clLoc_SW.Close();
+            using (StreamWriter  clLoc_SW = new StreamWriter (sP_FileName))
+            {
+                clLoc_SW.Write(sP_KeyString);
+            }
         }
         catch (UnauthorizedAccessException ex1)
         {
@@ -226,7 +227,7 @@ public class CCrypt
                 }
             }
 
-            WriteKeyToFile(sLoc_Text, sP_FileName);
+            blReturn = WriteKeyToFile(sLoc_Text, sP_FileName);
         }
         catch (Exception ex)
         {
@@ -243,13 +244,10 @@ public class CCrypt
         sP_KeyText = "";
         try
         {
-            StreamReader clLoc_SR = new StreamReader(sP_FileName);
-
-            if (clLoc_SR != null)
+            using (StreamReader clLoc_SR = new StreamReader(sP_FileName))
             {
                 sP_KeyText = clLoc_SR.ReadToEnd();
-                clLoc_SR.Close();
-        }
+            }
         }
         catch (System.ArgumentException ex1)
         {

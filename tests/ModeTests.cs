@@ -72,7 +72,7 @@ namespace Patcher.Tests
         }
 
         [Fact]
-        public void CCryptGivesTheTextBackAndRefusesAMissingKeyFile()
+        public void CCryptGivesTheTextBackAndRefusesAMissingOrUnwritableKeyFile()
         {
             using (var inst = new Installation())
             {
@@ -86,6 +86,8 @@ namespace Patcher.Tests
                 string key = inst["schluessel.txt"];
                 Assert.True(crypt.TextGenKeyFile(key));
                 Assert.Matches("^[A-Z]{512}$", File.ReadAllText(key));
+                Assert.False(crypt.TextGenKeyFile(inst["fehlt/schluessel.txt"]));
+                Assert.StartsWith("WriteKeyToFile:", crypt.Error);
                 Assert.True(crypt.TextVerschluesselung("Geheimer Text", ref verschluesselt, key));
                 Assert.NotEqual("Geheimer Text", verschluesselt);
                 Assert.True(crypt.TextEntschluesselung(verschluesselt, ref klar, key));
