@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
@@ -72,6 +73,43 @@ namespace Patcher.Tests
                     Assert.True(Priv.Get<bool>(form, "bG_NoInternet"));
                 }
             }
+        }
+
+        [Fact]
+        public void AfterARetryThatSucceededTheNextDownloadIsTriedAgain()
+        {
+            // Server, der die erste Verbindung ohne Antwort schließt und danach einen leeren Katalog liefert
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int verbindungen = 0;
+            new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                        using (TcpClient client = listener.AcceptTcpClient())
+                        {
+                            if (++verbindungen == 1) continue;
+                            var reader = new StreamReader(client.GetStream());
+                            while (reader.ReadLine() != "") { }
+                            byte[] body = System.Text.Encoding.UTF8.GetBytes(Katalog.Xml());
+                            byte[] head = System.Text.Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nConnection: close\r\nContent-Length: " + body.Length + "\r\n\r\n");
+                            client.GetStream().Write(head, 0, head.Length);
+                            client.GetStream().Write(body, 0, body.Length);
+                        }
+                }
+                catch (SocketException) { }
+            }) { IsBackground = true }.Start();
+            using (var inst = new Installation())
+            using (Form1 form = Ui.Behind(inst))
+            {
+                Priv.Set(form, "sG_SourcePatchDir", "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/");
+                Assert.True(Priv.Call<bool>(form, "DownloadPatchXml"));
+                Assert.Equal(2, verbindungen);
+                Assert.True(Priv.Call<bool>(form, "DownloadPatchXml"));
+                Assert.Equal(3, verbindungen);
+            }
+            listener.Stop();
         }
 
         [Fact]

@@ -42,6 +42,19 @@ namespace Patcher.Tests
         }
 
         [Fact]
+        public void CopyDirWithoutTrailingSeparatorFindsTheNewerTargetsInFolders()
+        {
+            using (var inst = new Installation())
+            {
+                inst.Write("bin/alt.txt", "ziel", ZEIT.AddDays(1));
+                inst.Write("bin/unter/alt.txt", "ziel", ZEIT.AddDays(1));
+                inst.Write("temp/patch/bin/alt.txt", "patch", ZEIT);
+                inst.Write("temp/patch/bin/unter/alt.txt", "patch", ZEIT);
+                Assert.Equal(0, new CMeldadorFile(inst.Dir + @"\temp\patch", inst.Dir).Init(new CLog(), false));
+            }
+        }
+
+        [Fact]
         public void FailedRenameRollsBackAndReportsEveryFile()
         {
             using (var inst = new Installation())

@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using Xunit;
 
@@ -26,7 +27,7 @@ namespace Patcher.Tests
         }
 
         [Fact]
-        public void DamagedSevenZipAndMissingArqReportTheirErrors()
+        public void DamagedOrMissingArchivesAndMissing7zDllReportTheirErrors()
         {
             using (var inst = new Installation())
             {
@@ -41,6 +42,54 @@ namespace Patcher.Tests
 
                 Assert.NotEqual(0, packer.Entpacken(inst.Dir + @"\temp\fehlt.arq", inst.Dir + @"\temp\patch"));
                 Assert.Equal("file does not exist", packer.GetError);
+                packer = new CPacker(new CLog());
+                Assert.Equal(2, packer.Entpacken(inst.Dir + @"\temp\fehlt.7z", inst.Dir + @"\temp\patch"));
+                Assert.Equal("Das Archiv " + inst.Dir + @"\temp\fehlt.7z wurde nicht gefunden", packer.GetError);
+
+                Directory.SetCurrentDirectory(inst.Dir); // ohne 7z.dll
+                Assert.Equal(2, packer.Entpacken(Archive.Build(inst["temp/gut.7z"], ZEIT, "a.txt=a"), inst["temp/patch"]));
+                Assert.StartsWith("Die 7z.dll wurde nicht im Verzeichnis", packer.GetError);
+                Assert.False(File.Exists(inst["temp/patch/a.txt"]));
+                Directory.SetCurrentDirectory(Ui.ProgramDir);
+            }
+        }
+
+        [Fact]
+        public void BatchUnpackingWith7zExeExtractsIntoTheDestinationAndReportsFailures()
+        {
+            using (var inst = new Installation())
+            {
+                Directory.SetCurrentDirectory(inst.Dir);
+                string archive = Archive.Build(inst["temp/patch.7z"], ZEIT, "bin/text.txt=inhalt");
+                var sz = new C7z(new CLog());
+                Assert.Equal(1, sz.EntpackenBATCH(archive, inst["temp/patch"])); // kein 7z.exe im Programmordner
+                Process.Start("ln", "-s /usr/bin/7z " + inst["7z.exe"]).WaitForExit();
+                Assert.Equal(0, sz.EntpackenBATCH(archive, inst["temp/patch"]));
+                Assert.Equal("inhalt", File.ReadAllText(inst["temp/patch/bin/text.txt"]));
+                Assert.False(File.Exists(inst["temp/bin/text.txt"]));
+                File.WriteAllText(archive, "kein Archiv");
+                Assert.NotEqual(0, sz.EntpackenBATCH(archive, inst["temp/patch"]));
+                Directory.SetCurrentDirectory(Ui.ProgramDir);
+            }
+        }
+
+        [Fact]
+        public void CheckAndCopyTakesNewerFilesWithSubfoldersAndKeepsNewerTargets()
+        {
+            using (var inst = new Installation())
+            {
+                inst.Write("neu.txt", "ziel", ZEIT.AddDays(-1));
+                inst.Write("aktuell.txt", "ziel", ZEIT.AddDays(1));
+                inst.Write("temp/neu.txt", "patch", ZEIT);
+                inst.Write("temp/aktuell.txt", "patch", ZEIT);
+                inst.Write("temp/frisch.txt", "patch", ZEIT);
+                inst.Write("temp/unter/tief.txt", "patch", ZEIT);
+                Assert.Equal(0, new CPacker(new CLog()).CheckAndCopy(inst.Dir));
+                Assert.Equal("patch", File.ReadAllText(inst["neu.txt"]));
+                Assert.Equal("ziel", File.ReadAllText(inst["aktuell.txt"]));
+                Assert.Equal("patch", File.ReadAllText(inst["frisch.txt"]));
+                Assert.Equal("patch", File.ReadAllText(inst["unter/tief.txt"]));
+                Assert.False(Directory.Exists(inst["temp"]));
             }
         }
 

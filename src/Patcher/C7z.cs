@@ -35,14 +35,17 @@ namespace Patcher
           pr.StartInfo.FileName = System.IO.Directory.GetCurrentDirectory() + @"\" + PACKEREXE;
           clLog.Write("Entpacken", string.Format("7z Exe: {0}", pr.StartInfo.FileName));
           pr.StartInfo.WorkingDirectory = System.IO.Path.GetDirectoryName(sP_Filename);
-          pr.StartInfo.Arguments = "x -r -y \"" + sP_Filename.ToLower() + "\"";
+          pr.StartInfo.Arguments = "x -r -y \"" + sP_Filename.ToLower() + "\" -o\"" + sP_Destination + "\"";
           pr.Start();
           pr.WaitForExit();
+          nRet = pr.ExitCode;
         }
       } 
       catch(Exception ex)
       {
+        sG_Error = ex.Message;
         clLog.Write("C7z", ex.Message);
+        nRet = 1;
       }
 
       return nRet;
@@ -75,11 +78,18 @@ namespace Patcher
                 }
             }
           }
+          else
+          {
+            sG_Error = string.Format(
+              "Die 7z.dll wurde nicht im Verzeichnis {0} gefunden", sG_7zPath);
+            clLog.Write(GetType().Name, sG_Error);
+            nRet = 2;
+          }
         }
         else
         {
           sG_Error = string.Format(
-            "Die 7z.dll wurde nicht im Verzeichnis {0} gefunden", sG_7zPath);
+            "Das Archiv {0} wurde nicht gefunden", sP_Filename);
           clLog.Write(GetType().Name, sG_Error);
           nRet = 2;
         }

@@ -211,11 +211,11 @@ namespace Patcher
             try
             {
                 System.IO.DirectoryInfo dirInfo = new System.IO.DirectoryInfo(sL_Verzeichnis);
-                System.Collections.ArrayList arFileList = new System.Collections.ArrayList(dirInfo.GetFileSystemInfos());
+                System.Collections.ArrayList arFileList = new System.Collections.ArrayList(dirInfo.GetFileSystemInfos("*", System.IO.SearchOption.AllDirectories));
                 foreach (System.IO.FileSystemInfo FSI in arFileList)
                 {
                     string sL_FileName = FSI.FullName;
-                    sL_FileName = sP_Destination + "\\" + sL_FileName.Replace(sP_Destination + "\\temp", "");
+                    sL_FileName = sP_Destination + "\\" + sL_FileName.Replace(dirInfo.FullName, "");
                     if (FSI is System.IO.DirectoryInfo)
                     {
                         if (!System.IO.Directory.Exists(sL_FileName))
@@ -225,17 +225,17 @@ namespace Patcher
                     }
                     else
                     {
-                        if (System.IO.File.Exists(sL_FileName + "\\" + FSI.Name))
+                        if (System.IO.File.Exists(sL_FileName))
                         {
-                            System.IO.FileInfo fiLOldFile = new System.IO.FileInfo(sL_FileName + "\\" + FSI.Name);
-                            if (CompareTo(fiLOldFile.LastWriteTime, FSI.LastAccessTime) > 0) 
+                            System.IO.FileInfo fiLOldFile = new System.IO.FileInfo(sL_FileName);
+                            if (CompareTo(fiLOldFile.LastWriteTime, FSI.LastWriteTime) < 0) 
                             {
-                                System.IO.File.Move(FSI.FullName, sL_FileName + "\\" + FSI.Name);
+                                System.IO.File.Copy(FSI.FullName, sL_FileName, true);
                             }
                         }
                         else
                         {
-                            System.IO.File.Move(FSI.FullName, sL_FileName + "\\" + FSI.Name);
+                            System.IO.File.Move(FSI.FullName, sL_FileName);
                         }
                     }
                 }

@@ -153,9 +153,9 @@ namespace Patcher
                                 if (!bP_PatchAll)
                                 {
                                     // Ziel CopyDir + "//" + Name ist offen
-                                    if (System.IO.File.Exists(CopyDir + fi.Name + "\\" + fi1.Name))
+                                    if (System.IO.File.Exists(CopyDir + "\\" + fi.Name + "\\" + fi1.Name))
                                     {
-                                        FileInfo fiCopyFile = new FileInfo(CopyDir + fi.Name + "\\" + fi1.Name);
+                                        FileInfo fiCopyFile = new FileInfo(CopyDir + "\\" + fi.Name + "\\" + fi1.Name);
 
                                         // Überprüfen ob die Patchdatei, jünger ist als die Zieldatei
                                         int nL_Compare = CompareTo(fiCopyFile.LastWriteTime, fiPatchFile.LastWriteTime);
@@ -163,7 +163,7 @@ namespace Patcher
                                         if (!bL_Rtn)
                                         {
                                             string sL_Log = string.Format("Aktuell: {0} / {1:G} Patch: {2} / {3:G} ", fiCopyFile.DirectoryName + "\\" + fiCopyFile.Name,
-                              fiCopyFile.LastWriteTime, fiPatchFile.DirectoryName + "\\" + fiPatchFile.Name, fiPatchFile.LastAccessTime);
+                              fiCopyFile.LastWriteTime, fiPatchFile.DirectoryName + "\\" + fiPatchFile.Name, fiPatchFile.LastWriteTime);
 
                                             if (nL_Compare > 0)
                                             {
@@ -179,7 +179,7 @@ namespace Patcher
                                         else
                                         {
                                             clLog.Write("Patch", 
-                                              "Original " + fi1.Name + " Datum(" + fiCopyFile.LastWriteTime.ToString () + ") Patchdatei Datum (" +                                              fiPatchFile.LastAccessTime.ToString () + ")");
+                                              "Original " + fi1.Name + " Datum(" + fiCopyFile.LastWriteTime.ToString () + ") Patchdatei Datum (" +                                              fiPatchFile.LastWriteTime.ToString () + ")");
                                         }
                                     }
                                     else
@@ -216,9 +216,9 @@ namespace Patcher
                                         if (!bP_PatchAll)
                                         {
                                             // Ziel CopyDir + "//" + Name ist offen
-                                            if (System.IO.File.Exists(CopyDir + fi.Name + "\\" + fi1.Name + "\\" + fi2.Name))
+                                            if (System.IO.File.Exists(CopyDir + "\\" + fi.Name + "\\" + fi1.Name + "\\" + fi2.Name))
                                             {
-                                                FileInfo fiCopyFile = new FileInfo(CopyDir + fi.Name + "\\" + fi1.Name + "\\" + fi2.Name);
+                                                FileInfo fiCopyFile = new FileInfo(CopyDir + "\\" + fi.Name + "\\" + fi1.Name + "\\" + fi2.Name);
 
                                                 // Überprüfen ob die Patchdatei, jünger ist als die Zieldatei
                                                 int nL_Compare = CompareTo(fiCopyFile.LastWriteTime, fiPatchFile.LastWriteTime);
@@ -227,7 +227,7 @@ namespace Patcher
                                                 if (!bL_Rtn)
                                                 {
                                                     string sL_Log = string.Format("Aktuell: {0} / {1:G} Patch: {2} / {3:G} ", fiCopyFile.DirectoryName + "\\" + fiCopyFile.Name,
-                                      fiCopyFile.LastWriteTime, fiPatchFile.DirectoryName + "\\" + fiPatchFile.Name, fiPatchFile.LastAccessTime);
+                                      fiCopyFile.LastWriteTime, fiPatchFile.DirectoryName + "\\" + fiPatchFile.Name, fiPatchFile.LastWriteTime);
 
                                                     if (nL_Compare > 0)
                                                     {
@@ -243,9 +243,9 @@ namespace Patcher
                                             else
                                             {
                                                 // Ziel CopyDir + "//" + Name ist nicht offen
-                                                if (!System.IO.Directory.Exists(CopyDir + fi.Name + "\\" + fi1.Name))
+                                                if (!System.IO.Directory.Exists(CopyDir + "\\" + fi.Name + "\\" + fi1.Name))
                                                 {
-                                                    System.IO.Directory.CreateDirectory(CopyDir + fi.Name + "\\" + fi1.Name);
+                                                    System.IO.Directory.CreateDirectory(CopyDir + "\\" + fi.Name + "\\" + fi1.Name);
                                                 }
 
                                                 //Filename sichern und nachher auswerten.
@@ -434,6 +434,12 @@ namespace Patcher
                                 this.ErrorFkt = "Patch";
                                 this.Error = ex.Message;
                                 bL_Rtn = false;
+                                // umbenanntes Original zurückholen, sonst fehlt die Datei der Anwendung
+                                if (System.IO.File.Exists(sL_CopyFile + "#cop") && !System.IO.File.Exists(sL_CopyFile))
+                                {
+                                    System.IO.File.Move(sL_CopyFile + "#cop", sL_CopyFile);
+                                    this.ChangeStatus(sL_File, "Originalfile: nicht ausgetauscht");
+                                }
                             }
                         }
                     }

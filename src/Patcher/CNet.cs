@@ -14,19 +14,23 @@ namespace Patcher
 
         public void MapNetworkDriveConnect(string drive, string server)
         {
-            System.Diagnostics.Process NetUseProcess = new System.Diagnostics.Process();
-            NetUseProcess.StartInfo.FileName = "net";
-            NetUseProcess.StartInfo.Arguments = string.Format("use {0} {1} ", QuoteArgument(drive), QuoteArgument(server));
-            NetUseProcess.StartInfo.UseShellExecute = false;
-            NetUseProcess.Start();
+            using (System.Diagnostics.Process NetUseProcess = new System.Diagnostics.Process())
+            {
+                NetUseProcess.StartInfo.FileName = "net";
+                NetUseProcess.StartInfo.Arguments = string.Format("use {0} {1} ", QuoteArgument(drive), QuoteArgument(server));
+                NetUseProcess.StartInfo.UseShellExecute = false;
+                NetUseProcess.Start();
+            }
         }
         public void MapNetworkDriveDisconnect(string drive)
         { // example: MapNetworkDriveDisconnect("z:");
-            System.Diagnostics.Process NetUseDelteProcess = new System.Diagnostics.Process();
-            NetUseDelteProcess.StartInfo.FileName = "net";
-            NetUseDelteProcess.StartInfo.Arguments = string.Format("use {0} /DELETE", QuoteArgument(drive));
-            NetUseDelteProcess.StartInfo.UseShellExecute = false;
-            NetUseDelteProcess.Start();
+            using (System.Diagnostics.Process NetUseDelteProcess = new System.Diagnostics.Process())
+            {
+                NetUseDelteProcess.StartInfo.FileName = "net";
+                NetUseDelteProcess.StartInfo.Arguments = string.Format("use {0} /DELETE", QuoteArgument(drive));
+                NetUseDelteProcess.StartInfo.UseShellExecute = false;
+                NetUseDelteProcess.Start();
+            }
         }
         public string MapNetworkDriveShow()
         {
@@ -34,14 +38,16 @@ namespace Patcher
                
             try
             {
-                System.Diagnostics.Process ListConnections = new System.Diagnostics.Process();
-                ListConnections.StartInfo.FileName = "net";
-                ListConnections.StartInfo.Arguments = string.Format("use");
-                ListConnections.StartInfo.UseShellExecute = false;
-                ListConnections.StartInfo.RedirectStandardOutput = true;
-                ListConnections.Start();
+                using (System.Diagnostics.Process ListConnections = new System.Diagnostics.Process())
+                {
+                    ListConnections.StartInfo.FileName = "net";
+                    ListConnections.StartInfo.Arguments = string.Format("use");
+                    ListConnections.StartInfo.UseShellExecute = false;
+                    ListConnections.StartInfo.RedirectStandardOutput = true;
+                    ListConnections.Start();
 
-                sRetVal = ListConnections.StandardOutput.ReadToEnd();
+                    sRetVal = ListConnections.StandardOutput.ReadToEnd();
+                }
             }
             catch ( Exception ex)
             {

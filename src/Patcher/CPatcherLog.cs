@@ -13,8 +13,8 @@ namespace Patcher
             {
                 string sL_Url = @"http://logservice.example/Service.asmx/LogPatcherEntry";
                 string sL_Parameters;
-                sL_Parameters = String.Format("sP_Version={0}&sP_Filename={1}&sP_Zeitstempel={2:G}&sP_Lizenz={3}&sP_Art={4}",
-                  sP_Version, sP_Filename, DateTime.Now, sP_Lizenz, sP_Art);
+                sL_Parameters = String.Format("sP_Version={0}&sP_Filename={1}&sP_Zeitstempel={2}&sP_Lizenz={3}&sP_Art={4}",
+                  WebUtility.UrlEncode(sP_Version), WebUtility.UrlEncode(sP_Filename), WebUtility.UrlEncode(DateTime.Now.ToString("G")), WebUtility.UrlEncode(sP_Lizenz), WebUtility.UrlEncode(sP_Art));
                 using (WebClient sL_get = new WebClient())
                 {
                     sL_get.Headers[HttpRequestHeader.ContentType] = "application/x-www-form-urlencoded";

@@ -12,8 +12,8 @@ namespace Patcher
 			String sRecht = "";
 			try
 			{
-				String lPfadCasPol = Environment.SpecialFolder.System + "\\Microsoft.NET\\Framework\\v2.0.50727\\CasPol.exe";
-				String lCurrentRoot = Path.GetPathRoot(Directory.GetCurrentDirectory()) + ":";
+				String lPfadCasPol = Environment.GetFolderPath(Environment.SpecialFolder.Windows) + "\\Microsoft.NET\\Framework\\v2.0.50727\\CasPol.exe";
+				String lCurrentRoot = Path.GetPathRoot(Directory.GetCurrentDirectory()).TrimEnd('\\');
 				if (File.Exists(lPfadCasPol))
 				{
 					Process myP = new Process();

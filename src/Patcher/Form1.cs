@@ -827,6 +827,7 @@ namespace Patcher
             }
             catch (Exception ex)
             {
+                bP_Return = false;
                 clLog.Write("Fkt_PatcherAktiv", sP_Datei + " " + ex.Message);
             }
             return bP_Return;
@@ -1285,7 +1286,7 @@ namespace Patcher
                     {
                         string sL_Version = sr.ReadLine();
                         sr.Close();
-                        bL_Return = (sL_Version.CompareTo(GetAssemblyVersion()) <= 0);
+                        bL_Return = (new Version(sL_Version).CompareTo(new Version(GetAssemblyVersion())) <= 0);
                         System.IO.File.Delete(sG_DownloadDir + @"\version.txt");
                         if (System.IO.File.Exists(sG_HomeDir + @"\install.bat"))
                         {
@@ -1520,6 +1521,8 @@ namespace Patcher
                             clPatcherLog.PatcherLog(sG_TbauVersion, Path.GetFileName(sP_Filename), this.clTbCrypt.Seriennummer, "DOWNLOAD");
 
                         }
+                        // der Versuch (ggf. über den Proxy) ist gelungen: spätere Downloads werden wieder versucht
+                        bG_WebException = false;
                         bG_Go = false;
                     }
                     catch (WebException ex)
