@@ -89,7 +89,7 @@ namespace Patcher.Tests
         }
 
         [Fact]
-        public void MissingVersionFolderOnTheShareIsReported()
+        public void MissingVersionFolderOnTheShareIsReportedAndTheButtonStillWorks()
         {
             using (Form1 form = DeveloperForm())
             {
@@ -97,6 +97,11 @@ namespace Patcher.Tests
                 Priv.Set(form, "sG_TbauVersion", "9.9.9");
                 Assert.False(Priv.Call<bool>(form, "DownloadPatchXml"));
                 Assert.Contains(@"Das Verzeichnis U:\patch_beta\xml\9.9.9 konnte nicht gefunden werden - Abbruch", Ui.Messages);
+
+                // das Fenster bleibt danach offen (Start setzt im Entwicklermodus bG_DownloadComplete), die Liste leer
+                Priv.Set(form, "bG_DownloadComplete", true);
+                Priv.Get<Button>(form, "Pb_Download").PerformClick();
+                Assert.Contains("Es wurden keine Patches ausgewählt", Ui.Messages);
             }
         }
     }

@@ -2427,6 +2427,7 @@ namespace Patcher
             this.Pb_Download.Name = "Pb_Download";
             this.Pb_Download.Size = new System.Drawing.Size(279, 54);
             this.Pb_Download.TabIndex = 0;
+            this.Pb_Download.Tag = "";
             this.Pb_Download.Text = STR_INSTALL;
             this.Pb_Download.UseVisualStyleBackColor = true;
             this.Pb_Download.Click += new System.EventHandler(this.Pb_Download_Click);
