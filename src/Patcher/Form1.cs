@@ -218,7 +218,7 @@ namespace Patcher
             bool bL_ApplicationClose = true;
             try
             {
-                bool bL_bowm = false;
+                bool bL_PatcherAktuell = false;
                 bool bL_NewPatcher = false;
                 nG_Inc = 1;           
                 if (rtnLastCall == StartReturn.None)
@@ -270,24 +270,24 @@ namespace Patcher
                                     if (!bG_Entwicklung)
                                     {
                                         SetzeStatus("Prüfe Patcherversion", 30);
-                                        bL_bowm = DownloadPatchVersion(ref bL_NewPatcher);
+                                        bL_PatcherAktuell = DownloadPatchVersion(ref bL_NewPatcher);
                                     }
                                     else
                                     {
-                                        bL_bowm = true;
+                                        bL_PatcherAktuell = true;
                                         bG_DownloadComplete = true;
                                     }
                                 }
                                 else
                                 {
-                                    bL_bowm = true;
+                                    bL_PatcherAktuell = true;
                                 }
                             }
                             else
                             {
-                                bL_bowm = true;
+                                bL_PatcherAktuell = true;
                             }
-                            if (bL_bowm)
+                            if (bL_PatcherAktuell)
                             {
                                 SetzeStatus("Download der hot_patches.xml Datei", 45);
                                 if (rtnLastCall == StartReturn.Repeat || DownloadPatchXml())
