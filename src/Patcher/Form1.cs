@@ -855,8 +855,8 @@ namespace Patcher
                     DataRow dr = ds.Tables["Patch"].Rows[i];
                     bool bL_FoundPatch = false;
                     bool bL_ModulVorhanden = false;
-                    string sG_Anwendung = dr["Anwendung"].ToString(); 
-                    SetzeStatus("prüfe Patch " + sG_Anwendung, nP_ProzStart + i + 1);
+                    string sL_Anwendung = dr["Anwendung"].ToString(); 
+                    SetzeStatus("prüfe Patch " + sL_Anwendung, nP_ProzStart + i + 1);
                     if (dr["Anwendung"].ToString() == "patcher")
                     {
                         bL_ModulVorhanden = false;
@@ -947,8 +947,8 @@ namespace Patcher
                     else
                     {
                         ListViewItem item = new ListViewItem();
-                        item.Text = sG_Anwendung;
-                        item.ImageIndex = GetImageIndex(sG_Anwendung);
+                        item.Text = sL_Anwendung;
+                        item.ImageIndex = GetImageIndex(sL_Anwendung);
                         item.Tag = new CPatchItem(dr["ProgrammAbschnitt"].ToString(),
                                                    dr["Anwendung"].ToString(),
                                                    dr["DateiBezeichnung"].ToString(),
@@ -1051,15 +1051,15 @@ namespace Patcher
         {
             if (!CountOnlyMode)
             {
-                int nLL_Start = (nP_Prozent < 100 ? nP_Prozent : 100);
+                int nL_Start = (nP_Prozent < 100 ? nP_Prozent : 100);
                 if (nP_Prozent >= 0)
                 {
                     if (sP_Text == "")
-                        nLL_Start = 100;
+                        nL_Start = 100;
                     Lbl_Statustext.Text = sP_Text;
                     if (nP_Prozent > Ctrl_ProgressBar.Value)
                     {
-                        for (int i = Ctrl_ProgressBar.Value; i <= nLL_Start; i++)
+                        for (int i = Ctrl_ProgressBar.Value; i <= nL_Start; i++)
                         {
                             if (Ctrl_ProgressBar == null)
                                 break;
