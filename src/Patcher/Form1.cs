@@ -1192,7 +1192,7 @@ namespace Patcher
         private bool GetFiles(int nP_StartRow)
         {
             bool bL_Return = true;
-            bool bLVertTeil = false;
+            bool bL_ApplicationClose = false;
             System.Collections.ArrayList list = new ArrayList();
             sG_AktDownloadFile = "";
             bG_DownloadComplete = true;
@@ -1235,8 +1235,8 @@ namespace Patcher
                                 bL_Return = Fkt_Auspacken(sG_AktDownloadFile);
                                 if (bL_Return == true)
                                 {
-                                    bLVertTeil = Fkt_Verteilung(bLVertTeil );
-                                    if (bLVertTeil)
+                                    bL_ApplicationClose = Fkt_Verteilung(bL_ApplicationClose);
+                                    if (bL_ApplicationClose)
                                     {
                                         System.Threading.Thread.Sleep(1000);
                                         Close();
@@ -1641,7 +1641,7 @@ namespace Patcher
                     }
                 }
                 bool bL_Return = true;
-                bool bLVertTeil = false;
+                bool bL_ApplicationClose = false;
                 bG_DownloadComplete = true;
                 DownloadStatus("", -1, 100);
                 bG_CancelDownload = e.Cancelled;
@@ -1655,8 +1655,8 @@ namespace Patcher
                     {
                         if (this.bG_Log)
                             clLog.Write("DownloadFileCallback2", "Patchvorgang");
-                        bLVertTeil = Fkt_Verteilung(bLVertTeil);
-                        if (bLVertTeil)
+                        bL_ApplicationClose = Fkt_Verteilung(bL_ApplicationClose);
+                        if (bL_ApplicationClose)
                         {
                             System.Threading.Thread.Sleep(1000);
                             Close();
@@ -1681,7 +1681,7 @@ namespace Patcher
             }
         }
 
-        private bool Fkt_Verteilung( bool bL_ApplicationClose)
+        private bool Fkt_Verteilung(bool bP_ApplicationClose)
         {
             // Patches Verteilen
             CMeldadorFile clMeldadorFile = new CMeldadorFile(sG_DownloadDir, sG_TBDir);
@@ -1738,7 +1738,7 @@ namespace Patcher
                     }
                     else
                     {
-                        bL_ApplicationClose = true;
+                        bP_ApplicationClose = true;
                     }
 
                 }
@@ -1749,7 +1749,7 @@ namespace Patcher
             }
             SetzeStatus("", -1);
             Pb_Download.Text = STR_INSTALL;
-            return bL_ApplicationClose;
+            return bP_ApplicationClose;
         }
         /// <summary>
         /// Neu geladene Datei auspacken und Patchen
