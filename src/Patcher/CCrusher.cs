@@ -142,7 +142,7 @@ namespace Patcher
                 {
                     clLog.Write("Entpacken", "cxInit CX_SUCCESS");
 
-                    nL_Rtn = cxOpenArchive(sP_Filename, 0x0001 | 0x0010);
+                    nL_Rtn = cxOpenArchive(sP_Filename, CX_PATHS | CX_READONLY);
 
                     if (nL_Rtn == CX_SUCCESS)
                     {

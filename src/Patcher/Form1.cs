@@ -998,7 +998,7 @@ namespace Patcher
 
         private int GetImageIndex(string sP_Name)
         {
-            int nL_Return = 0;
+            int nL_Return = MODUL_RENMENIX;
             string sL_Name = sP_Name.ToUpper();
             if (sL_Name == "PROAVA")
             {
