@@ -261,11 +261,8 @@ namespace Patcher
         /// <returns></returns>
         private int CompareTo(System.DateTime dtP_Datei1, System.DateTime dtP_Datei2)
         {
-            System.DateTime dtL_Datei1 = dtP_Datei1;
-            System.DateTime dtL_Datei2 = dtP_Datei2;
-
-            dtL_Datei1 = new System.DateTime(dtP_Datei1.Year, dtP_Datei1.Month, dtP_Datei1.Day, dtP_Datei1.Hour, dtP_Datei1.Minute, dtP_Datei1.Second, System.DateTimeKind.Local);
-            dtL_Datei2 = new System.DateTime(dtP_Datei2.Year, dtP_Datei2.Month, dtP_Datei2.Day, dtP_Datei2.Hour, dtP_Datei2.Minute, dtP_Datei2.Second, System.DateTimeKind.Local);
+            System.DateTime dtL_Datei1 = new System.DateTime(dtP_Datei1.Year, dtP_Datei1.Month, dtP_Datei1.Day, dtP_Datei1.Hour, dtP_Datei1.Minute, dtP_Datei1.Second, System.DateTimeKind.Local);
+            System.DateTime dtL_Datei2 = new System.DateTime(dtP_Datei2.Year, dtP_Datei2.Month, dtP_Datei2.Day, dtP_Datei2.Hour, dtP_Datei2.Minute, dtP_Datei2.Second, System.DateTimeKind.Local);
             dtL_Datei1 = dtL_Datei1.AddMilliseconds(dtL_Datei1.Millisecond * -1);
             dtL_Datei2 = dtL_Datei2.AddMilliseconds(dtL_Datei2.Millisecond * -1);
 

@@ -722,8 +722,6 @@ namespace Patcher
                             try
                             {
                                 clLog.Write("Fkt_PatcherAktiv", string.Format("renmenix wird in {0} umbenannt", sG_TBDir + @"\bin\" + sG_LockRenmenixFile));
-                                string sL_Source = sG_TBDir + @"\bin\" + sG_LockRenmenixFile;
-                                string sL_Target = sG_TBDir + @"\bin\renmenix.exe";
                                 bP_Return = FileRename(sG_TBDir + @"\bin\renmenix.exe", sG_TBDir + @"\bin\" + sG_LockRenmenixFile);
                                
                             }
@@ -840,7 +838,6 @@ namespace Patcher
         private int FillGridView(int nP_ProzStart)
         {
             int nL_Rows = 0;
-            bool bL_Patch = false;
             try
             {
                 clLog.Write("FillGridView", string.Format("nP_ProzStart {0}", nP_ProzStart));
@@ -984,11 +981,9 @@ namespace Patcher
 
         private int CompareTo(DateTime dtP_Datei1, DateTime dtP_Datei2)
         {
-            DateTime dt = (DateTime)dtP_Datei1;
-            DateTime dt2 = (DateTime)dtP_Datei2;
-            dt = new DateTime(dtP_Datei1.Year, dtP_Datei1.Month, dtP_Datei1.Day, dtP_Datei1.Hour, dtP_Datei1.Minute,
+            DateTime dt = new DateTime(dtP_Datei1.Year, dtP_Datei1.Month, dtP_Datei1.Day, dtP_Datei1.Hour, dtP_Datei1.Minute,
                                         dtP_Datei1.Second, DateTimeKind.Local);
-            dt2 = new DateTime(dtP_Datei2.Year, dtP_Datei2.Month, dtP_Datei2.Day, dtP_Datei2.Hour, dtP_Datei2.Minute,
+            DateTime dt2 = new DateTime(dtP_Datei2.Year, dtP_Datei2.Month, dtP_Datei2.Day, dtP_Datei2.Hour, dtP_Datei2.Minute,
                                         dtP_Datei2.Second, DateTimeKind.Local);
 
             dt = dt.AddMilliseconds(dt.Millisecond * (-1));
@@ -1193,7 +1188,6 @@ namespace Patcher
         {
             bool bL_Return = true;
             bool bL_ApplicationClose = false;
-            System.Collections.ArrayList list = new ArrayList();
             sG_AktDownloadFile = "";
             bG_DownloadComplete = true;
             nG_LastProzent = Ctrl_ProgressBar.Value;
@@ -1455,7 +1449,6 @@ namespace Patcher
         /// </summary>
         public void OnProzentTimerStart(Object clP_Object, EventArgs myEventArgs)
         {
-            System.Windows.Forms.Timer clTimer = (System.Windows.Forms.Timer)clP_Object;
             if (bG_DownloadComplete)
             {
                 if (bG_Log)
@@ -1601,7 +1594,6 @@ namespace Patcher
                     clLog.Write("DownloadProgressCallback", string.Format("Akt {0} Max {1} Proz {2} bG_DownloadComplete {3}", e.BytesReceived, e.TotalBytesToReceive, e.ProgressPercentage, bG_DownloadComplete));
                 if (!bG_DownloadComplete)
                 {
-                    string sL_Store = (string)e.UserState;
                     nG_AktDownload = (int)e.BytesReceived;
                     nG_MaxDownload = (int)e.TotalBytesToReceive;
                     nG_ProzDownload = e.ProgressPercentage;
@@ -2115,9 +2107,8 @@ namespace Patcher
         
         private void Anzeige(CPatchItem clP_PatchItem)
         {
-            CPatchItem clPBCPatchItem = (CPatchItem)clP_PatchItem;
-            Dfl_MultiLine.Text = clPBCPatchItem.sG_Programmabschnitt;
-            Dfl_Dateibezeichnung.Text = clPBCPatchItem.sG_Dateibezeichnung + " / " +clPBCPatchItem.Stand;
+            Dfl_MultiLine.Text = clP_PatchItem.sG_Programmabschnitt;
+            Dfl_Dateibezeichnung.Text = clP_PatchItem.sG_Dateibezeichnung + " / " +clP_PatchItem.Stand;
         }
 
         private void LogFileToolStripDropDownButton_Click(object sender, EventArgs e)
