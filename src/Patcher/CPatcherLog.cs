@@ -15,10 +15,10 @@ namespace Patcher
                 string sL_Parameters;
                 sL_Parameters = String.Format("sP_Version={0}&sP_Filename={1}&sP_Zeitstempel={2}&sP_Lizenz={3}&sP_Art={4}",
                   WebUtility.UrlEncode(sP_Version), WebUtility.UrlEncode(sP_Filename), WebUtility.UrlEncode(DateTime.Now.ToString("G")), WebUtility.UrlEncode(sP_Lizenz), WebUtility.UrlEncode(sP_Art));
-                using (WebClient sL_get = new WebClient())
+                using (WebClient clClient = new WebClient())
                 {
-                    sL_get.Headers[HttpRequestHeader.ContentType] = "application/x-www-form-urlencoded";
-                    sL_get.UploadString(sL_Url, sL_Parameters);
+                    clClient.Headers[HttpRequestHeader.ContentType] = "application/x-www-form-urlencoded";
+                    clClient.UploadString(sL_Url, sL_Parameters);
                 }
             }
             catch (Exception ex)
