@@ -16,9 +16,7 @@ namespace Patcher
 
         public CPatchItem(string sP_Programmabschnitt, string sP_Anwendung, string sP_Dateibezeichnung, string sP_Stand)
         {
-            // Goes through the property setter, so ConvertUmlaut runs twice; harmless because
-            // decoded text holds no "&#" entity left to replace.
-            this.Programmabschnitt = ConvertUmlaut(sP_Programmabschnitt);
+            this.Programmabschnitt = sP_Programmabschnitt;
             this.Anwendung = sP_Anwendung;
             this.Dateibezeichnung = sP_Dateibezeichnung;
             this.Stand = sP_Stand;
