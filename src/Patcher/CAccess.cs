@@ -34,7 +34,7 @@ namespace Patcher
         if (ar.IdentityReference.Value.Equals("users", StringComparison.OrdinalIgnoreCase)
           || ar.IdentityReference.Value.Equals("benutzer", StringComparison.OrdinalIgnoreCase))
         {
-          if ((ar.FileSystemRights & FileSystemRights.WriteData) == 0
+          if ((ar.FileSystemRights & FileSystemRights.CreateFiles) == 0
             || (ar.FileSystemRights & FileSystemRights.Write) == 0
             || (ar.FileSystemRights & FileSystemRights.Modify) == 0
             || (ar.FileSystemRights & FileSystemRights.WriteData) == 0)
@@ -46,8 +46,8 @@ namespace Patcher
         clLog.Write("LogPermissions", string.Format(
 "Identity : {0} CreateFiles {1:b} Modify {2:b} Write {3:b} WriteData {4:b}",
           ar.IdentityReference.Value,
-          ((ar.FileSystemRights & FileSystemRights.WriteData) ==
-            FileSystemRights.WriteData),
+          ((ar.FileSystemRights & FileSystemRights.CreateFiles) ==
+            FileSystemRights.CreateFiles),
             ((ar.FileSystemRights & FileSystemRights.Modify) ==
             FileSystemRights.Modify),
             ((ar.FileSystemRights & FileSystemRights.Write) ==
